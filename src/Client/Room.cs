@@ -32,6 +32,8 @@ namespace Client
         public Room()
         {
             Scroll.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            // The chat window's participant panel stands over the right 180 of the tab.
+            Scroll.Margin = new Thickness(0, 0, 180, 0);
             Scroll.Content = MsgStack;
             Content = Scroll;
         }
