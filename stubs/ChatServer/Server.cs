@@ -74,6 +74,9 @@ public class Server
 
     private bool Blocked(Session s) => blockedIPs.Contains(s.IP);
 
+    /// <summary>The account named admin: never deleted, renamed, disabled or stripped of its flag.</summary>
+    private static bool IsAdminAccount(User u) => u.Username.Equals("admin", StringComparison.OrdinalIgnoreCase);
+
     private void SendTo(User u, string line) => SessionOf(u)?.Send(line);
 
     private void Info(Session s, string text) => s.Send("♣info♣" + text);
@@ -368,7 +371,7 @@ public class Server
                     PushParticipantsOf(who);
                     Info(s, who.Username + (who.Muted ? " is muted" : " is no longer muted"));
                 }
-                else if (who.Username.Equals("admin", StringComparison.OrdinalIgnoreCase)) Error(s, room, "The admin account stays an admin");
+                else if (IsAdminAccount(who)) Error(s, room, "The admin account stays an admin");
                 else
                 {
                     who.Admin = !who.Admin;
@@ -622,7 +625,7 @@ public class Server
                 break;
             case "deleteuser":
                 User deleted = Find(body);
-                if (deleted == null || deleted.Username.Equals("admin", StringComparison.OrdinalIgnoreCase)) break;
+                if (deleted == null || IsAdminAccount(deleted)) break;
                 users.Remove(deleted.Username);
                 SessionOf(deleted)?.Close();
                 foreach (ChatRoom r in rooms.Values)
@@ -658,7 +661,7 @@ public class Server
             Info(s, "The user " + f[0] + " could not be changed");
             return;
         }
-        bool isAdminAccount = u.Username.Equals("admin", StringComparison.OrdinalIgnoreCase);
+        bool isAdminAccount = IsAdminAccount(u);
         if (!isAdminAccount) Rename(u, f[1]);
         u.DisplayName = f[2];
         u.Email = f[3];

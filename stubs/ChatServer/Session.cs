@@ -8,6 +8,7 @@ namespace ChatServer;
 public class Session
 {
     private const int PieceSize = 1000; // CL.msgsize: every piece but the last holds this many chars
+    private static readonly UTF8Encoding Utf8 = new UTF8Encoding(false);
     private readonly Server server;
     private readonly TcpClient client;
     private readonly NetworkStream stream;
@@ -29,7 +30,7 @@ public class Session
 
     public void Run()
     {
-        Decoder decoder = new UTF8Encoding(false).GetDecoder();
+        Decoder decoder = Utf8.GetDecoder();
         byte[] bytes = new byte[8192];
         char[] chars = new char[8192];
         StringBuilder pending = new StringBuilder();
@@ -131,7 +132,7 @@ public class Session
     /// <summary>Writes one line now: the replies that the client reads before it logs in.</summary>
     public void Reply(string line)
     {
-        byte[] data = new UTF8Encoding(false).GetBytes(line + "\r\n");
+        byte[] data = Utf8.GetBytes(line + "\r\n");
         lock (writeLock)
         {
             try
