@@ -117,6 +117,8 @@ namespace Client
             serverSettings = new ServerSettings(this);
 
             tabItem1.chat = this;
+            tabItem1.MsgStack = MsgStack;
+            tabItem1.Scroll = scrollViewer1;
 
             String Tag;
             ComboBoxItem ComboItm;

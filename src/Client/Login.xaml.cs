@@ -466,7 +466,7 @@ namespace Client
                     }
                     else
                     {
-                        chat.mnuAdmin.Visibility = Visibility.Hidden;
+                        chat.mnuAdmin.Visibility = Visibility.Collapsed;
                         chat.chkAutoClose.Visibility = Visibility.Hidden;
                         chat.Admin = false;
                     }

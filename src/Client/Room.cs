@@ -10,7 +10,7 @@ namespace Client
     /// <summary>
     /// One tab of the chat window: the main chat, the room list, a server room or a conversation
     /// opened from file. Tabs made in code show their own MsgStack; tabs declared in XAML keep
-    /// their XAML content.
+    /// their XAML content, and the main chat's MsgStack and Scroll are the chat window's own.
     /// </summary>
     public class Room : TabItem, IDisposable
     {
