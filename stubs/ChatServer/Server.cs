@@ -11,12 +11,14 @@ namespace ChatServer;
 public class Server
 {
     private const string Version = "1.4"; // CL.VERSION
+    private const int MsgSize = 1000; // CL.msgsize
     private readonly object gate = new object();
     private readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
     private readonly List<Session> sessions = new List<Session>();
     private readonly SortedDictionary<int, ChatRoom> rooms = new SortedDictionary<int, ChatRoom>();
     private readonly Dictionary<int, ChatMessage> messages = new Dictionary<int, ChatMessage>();
     private readonly Dictionary<string, int> pieceIds = new Dictionary<string, int>();
+    private readonly Dictionary<string, string> pieceRoutes = new Dictionary<string, string>();
     private int nextRoom = 1, nextMessage = 1;
 
     // The server settings, in the order of the ServerSettings record.
@@ -82,6 +84,14 @@ public class Server
     private void Info(Session s, string text) => s.Send("♣info♣" + text);
 
     private void Error(Session s, int room, string text) => s.Send(room + "░♣error♣" + text);
+
+    /// <summary>Text pushed to the clients as one field: a separator in it breaks every reader.</summary>
+    private bool Refused(Session s, int room, string text, bool roomName = false)
+    {
+        if (!text.Contains('░') && !text.Contains('♣') && !(roomName && text.Contains(','))) return false;
+        Error(s, room, roomName ? "A room name can't hold ░, ♣ or a comma" : "The text can't hold ░ or ♣");
+        return true;
+    }
 
     #endregion
 
@@ -258,11 +268,14 @@ public class Server
             Invite(s, f[1].Substring(8).Trim(), f[2], int.Parse(f[3]));
             return;
         }
-        // username░text░N, or username░piece░N░clientId for the pieces of a long message.
+        // username░text░N, or username░piece░N░clientId for the pieces of a long message: the
+        // client sends pieces when ¶♣Msg♣username░text░N is over MsgSize characters, so the first
+        // piece is that long without its clientId, and the others come under a clientId seen.
         string clientId = null;
         int room;
         string text;
-        if (f.Length >= 4 && int.TryParse(f[f.Length - 2], out room))
+        if (f.Length >= 4 && int.TryParse(f[f.Length - 2], out room)
+            && (pieceRoutes.ContainsKey(u.Username + "░" + f[f.Length - 1]) || ("¶♣Msg♣" + string.Join("░", f, 0, f.Length - 1)).Length > MsgSize))
         {
             clientId = f[f.Length - 1];
             text = string.Join("░", f, 1, f.Length - 3);
@@ -277,9 +290,17 @@ public class Server
             Error(s, room, "You are not in this room");
             return;
         }
-        if (text.StartsWith("/") && !text.StartsWith("/PM ", StringComparison.OrdinalIgnoreCase))
+        // Only the first piece starts with its command: the others are routed as the first was.
+        string key = u.Username + "░" + clientId;
+        bool more = clientId != null && pieceRoutes.ContainsKey(key);
+        string route = more ? pieceRoutes[key]
+            : text.StartsWith("/PM ", StringComparison.OrdinalIgnoreCase) ? "/PM " + text.Substring(4).TrimStart().Split(' ')[0] + " "
+            : text.StartsWith("/") ? text.Split(' ')[0] + " " : string.Empty;
+        if (clientId != null) pieceRoutes[key] = route;
+        if (more) text = route + text;
+        if (route.StartsWith("/") && !route.StartsWith("/PM ", StringComparison.OrdinalIgnoreCase))
         {
-            Command(s, text, room);
+            Command(s, text, room, more);
             return;
         }
         if (u.Muted)
@@ -287,10 +308,9 @@ public class Server
             Error(s, room, "You are muted");
             return;
         }
-        if (room < 0) return;
+        if (room < 0 || Refused(s, room, text)) return;
 
         int id;
-        string key = u.Username + "░" + clientId;
         if (clientId == null || !pieceIds.TryGetValue(key, out id))
         {
             id = nextMessage++;
@@ -299,7 +319,7 @@ public class Server
         ChatMessage message = messages.TryGetValue(id, out ChatMessage existing) ? existing : new ChatMessage { Room = room, Author = u, Lang = u.Lang };
         messages[id] = message;
 
-        if (text.StartsWith("/PM ", StringComparison.OrdinalIgnoreCase))
+        if (route.Length > 0)
         {
             string[] parts = text.Substring(4).TrimStart().Split(' ', 2);
             User to = Find(parts[0]);
@@ -321,7 +341,8 @@ public class Server
     private const string Help = "Commands: /PM user text (private) | @user text (addressed) | /KICK user, /BAN user (room owner or admin) | "
         + "/MUTE user, /SETADMIN user, /ADMINMSG text (admin) | /welcomemsg text, /roomname name (room owner or admin) | /cls (clears your view) | /help";
 
-    private void Command(Session s, string text, int room)
+    /// <summary>more: text is a later piece of a long command, the rest of the first piece's text.</summary>
+    private void Command(Session s, string text, int room, bool more)
     {
         User u = s.User;
         string[] parts = text.Split(' ', 2);
@@ -381,8 +402,9 @@ public class Server
                 }
                 return;
             case "/WELCOMEMSG":
-                if (room == 0 && u.Admin) welcome = arg;
-                else if (r != null && owner) r.Welcome = arg;
+                if (Refused(s, room, arg)) return;
+                if (room == 0 && u.Admin) welcome = (more ? welcome : string.Empty) + arg;
+                else if (r != null && owner) r.Welcome = (more ? r.Welcome : string.Empty) + arg;
                 else
                 {
                     Error(s, room, "Only the room's owner or an admin can do that");
@@ -396,8 +418,9 @@ public class Server
                     Error(s, room, "Only the room's owner or an admin can rename a room");
                     return;
                 }
-                r.Name = name;
-                r.Members.ForEach(x => SendTo(x, room + "░♣roomname♣" + name + "░" + room));
+                if (Refused(s, room, name, true)) return;
+                r.Name = more ? r.Name + arg : name;
+                r.Members.ForEach(x => SendTo(x, room + "░♣roomname♣" + r.Name + "░" + room));
                 PushRooms();
                 return;
             case "/ADMINMSG":
@@ -406,6 +429,7 @@ public class Server
                     Error(s, room, "Only an admin can do that");
                     return;
                 }
+                if (Refused(s, room, arg)) return;
                 foreach (Session x in LoggedIn) x.Send("-1░♣adminmsg♣[Admin] " + OneLine(arg));
                 return;
             default:
