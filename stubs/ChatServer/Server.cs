@@ -11,7 +11,6 @@ namespace ChatServer;
 public class Server
 {
     private const string Version = "1.4"; // CL.VERSION
-    private const int MsgSize = 1000; // CL.msgsize
     private readonly object gate = new object();
     private readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
     private readonly List<Session> sessions = new List<Session>();
@@ -269,13 +268,15 @@ public class Server
             return;
         }
         // username░text░N, or username░piece░N░clientId for the pieces of a long message: the
-        // client sends pieces when ¶♣Msg♣username░text░N is over MsgSize characters, so the first
-        // piece is that long without its clientId, and the others come under a clientId seen.
+        // client sends pieces when ¶♣Msg♣username░text░N is over Session.PieceSize characters,
+        // so the first piece is that long without its clientId, and the others come under a
+        // clientId seen.
         string clientId = null;
+        string key = u.Username + "░" + f[f.Length - 1];
         int room;
         string text;
         if (f.Length >= 4 && int.TryParse(f[f.Length - 2], out room)
-            && (pieceRoutes.ContainsKey(u.Username + "░" + f[f.Length - 1]) || ("¶♣Msg♣" + string.Join("░", f, 0, f.Length - 1)).Length > MsgSize))
+            && (pieceRoutes.ContainsKey(key) || ("¶♣Msg♣" + string.Join("░", f, 0, f.Length - 1)).Length > Session.PieceSize))
         {
             clientId = f[f.Length - 1];
             text = string.Join("░", f, 1, f.Length - 3);
@@ -291,7 +292,6 @@ public class Server
             return;
         }
         // Only the first piece starts with its command: the others are routed as the first was.
-        string key = u.Username + "░" + clientId;
         bool more = clientId != null && pieceRoutes.ContainsKey(key);
         string route = more ? pieceRoutes[key]
             : text.StartsWith("/PM ", StringComparison.OrdinalIgnoreCase) ? "/PM " + text.Substring(4).TrimStart().Split(' ')[0] + " "

@@ -7,7 +7,7 @@ namespace ChatServer;
 
 public class Session
 {
-    private const int PieceSize = 1000; // CL.msgsize: every piece but the last holds this many chars
+    public const int PieceSize = 1000; // CL.msgsize: every piece but the last holds this many chars
     private static readonly UTF8Encoding Utf8 = new UTF8Encoding(false);
     private readonly Server server;
     private readonly TcpClient client;
