@@ -23,6 +23,9 @@ namespace Client
         public Chat chat;
         public Login Loginfrm;
         public TcpClient TC;
+        // The one reader of the connection, shared by the replies before login and Listen, since
+        // a reader keeps what it has read ahead of the line it returns.
+        private StreamReader sr;
 
         private int msgsize = 1000;
         public string IPAddress = "127.0.0.1"; //localhost
@@ -53,24 +56,26 @@ namespace Client
         }
         private void KeepAlive()
         {
-            if (TTL < 5000)
+            while (true)
             {
-                Thread.Sleep(5000);
-            }
-            else
-            {
-                Thread.Sleep(TTL);
-            }
-            try
-            {
-                StreamWriter sw = new StreamWriter(TC.GetStream());
-                sw.WriteLine("alive◊");
-                sw.Flush();
-                KeepAlive();
-            }
-            catch
-            {
-
+                if (TTL < 5000)
+                {
+                    Thread.Sleep(5000);
+                }
+                else
+                {
+                    Thread.Sleep(TTL);
+                }
+                try
+                {
+                    StreamWriter sw = new StreamWriter(TC.GetStream());
+                    sw.WriteLine("alive◊");
+                    sw.Flush();
+                }
+                catch
+                {
+                    return;
+                }
             }
         }
 
@@ -88,9 +93,10 @@ namespace Client
             isavailable = false;
             TC.Client.Close();
             TC.Close();
-            chatThread.Abort();
             KeepAliveThread.Abort();
             LoggedIn = false;
+            // Last, since Listen calls this on the chat thread itself.
+            chatThread.Abort();
         }
 
         private void ConnectThread()
@@ -104,6 +110,7 @@ namespace Client
                     TC.Connect(IPAddress, Port);
                     if (TC.Connected)
                     {
+                        sr = new StreamReader(TC.GetStream());
                         isavailable = true;
 
                         KeepAliveThread = new Thread(KeepAlive);
@@ -123,6 +130,7 @@ namespace Client
                 }
                 catch
                 {
+                    TC.Close();
                     isavailable = false;
                     if (Loginfrm.Dispatcher.CheckAccess() == false)
                     {
@@ -141,7 +149,6 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
                 sw.WriteLine("¶♣ConfigRequest♣");
@@ -193,10 +200,9 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
-                sw.WriteLine("¶♣Register♣" + Name + "░" + Username + "░" + Password + "░" + Email);
+                sw.WriteLine("¶♣Register♣" + Name + "░" + Username + "░" + JalriRel.ToolBox.EncryptPassword(Password) + "░" + Email);
                 sw.Flush();
                 string value = sr.ReadLine().Replace("♣Register♣", string.Empty);
                 return (value);
@@ -214,7 +220,6 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
                 sw.WriteLine("¶♣Auth♣" + Username + "░" + JalriRel.ToolBox.EncryptPassword(Password));
@@ -235,7 +240,6 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
                 sw.WriteLine("¶♣ResetPassword♣" + Username);
@@ -367,10 +371,10 @@ namespace Client
                             msgs.Add(data.Substring(i));
                         }
                     }
-                    foreach (string msg in msgs)
+                    for (int i = 0; i < msgs.Count; i++)
                     {
                         Thread.Sleep(100);
-                        sw.WriteLine("▀" + (msgs.IndexOf(msg) + 1) + "▀" + msgs.Count + "▀" + msg);
+                        sw.WriteLine("▀" + (i + 1) + "▀" + msgs.Count + "▀" + msgs[i]);
                         sw.Flush();
                     }
                 }
@@ -391,14 +395,14 @@ namespace Client
         public void Listen()
         {
 
-            StreamReader sr = new StreamReader(TC.GetStream());
             while (true)
             {
 
                 string Message = string.Empty;
                 try
                 {
-                    Message = sr.ReadLine();
+                    // Null when the server has closed the connection.
+                    Message = sr.ReadLine() ?? throw new IOException("The server closed the connection");
                     if (chat.Dispatcher.CheckAccess() == false)
                     {
                         chat.Dispatcher.Invoke(new Action(() =>

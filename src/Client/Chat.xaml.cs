@@ -513,6 +513,8 @@ namespace Client
         public void KickRoom(Int32 RoomNumber)
         {         
             Room ToAdd = GetRoomFromRoomNumber(RoomNumber);
+            // A room whose tab is closed falls back to the main chat, which is not kicked.
+            if (ToAdd.RoomNumber != RoomNumber) return;
             // -3 matches no server room number, so later lookups and updates skip this tab while
             // it stays open.
             ToAdd.RoomNumber = -3;
@@ -1854,9 +1856,8 @@ namespace Client
 
         private void txtPropUsername_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            Char myKey = Char.Parse(e.Text);
-            // Only letters and digits may be typed into the username.
-            e.Handled = !(Char.IsLetterOrDigit(myKey)) ? true : false;
+            // Only letters and digits may be typed into the username, also several in one input.
+            e.Handled = !e.Text.All(Char.IsLetterOrDigit);
         }
 
         private void txtPropUsername_TextChanged(object sender, TextChangedEventArgs e)
@@ -1931,7 +1932,7 @@ namespace Client
                     // Room settings command: "♣roomsettings♣public░roomNumber░autoClose". It is
                     // sent only when one of the two flags changed.
                     Client.SendCmd("♣roomsettings♣" + chkRoomPublic.IsChecked + "░" + EditingRoom.RoomNumber + "░" + chkAutoClose.IsChecked);
-                    SelectedRoom.Public = chkRoomPublic.IsChecked.Value;
+                    EditingRoom.Public = chkRoomPublic.IsChecked.Value;
                 }
 
                 if (EditingRoom.WelcomeMsg != txtRoomWelcomeMsg.Text)

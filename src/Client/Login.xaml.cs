@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.DirectoryServices;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows;
@@ -186,13 +187,13 @@ namespace Client
                     string username = Environment.UserName.ToString();
                     string fullname = GetADInfo(ADInfo.FullName);
                     string email = GetADInfo(ADInfo.Email);
-                    string sid = GetADInfo(ADInfo.SID);
+                    string secret = GetAutoLoginSecret();
 
-                    if (!string.IsNullOrEmpty(fullname))
+                    if (!string.IsNullOrEmpty(fullname) && secret != null)
                     {
-                        client.Register(fullname, username, sid, email);
+                        client.Register(fullname, username, secret, email);
                         txtUsername.Text = username;
-                        txtPassword.Password = sid;
+                        txtPassword.Password = secret;
                         DoLogin();
                         LogonCount++;//Incriment logon count to prevent muliple autologons
                     }
@@ -213,25 +214,51 @@ namespace Client
         {
             try
             {
-                DirectoryEntry adEntry = new DirectoryEntry("WinNT://" + Environment.UserDomainName + "/" + Environment.UserName);
-                if (info == ADInfo.FullName)
+                using (DirectoryEntry adEntry = new DirectoryEntry("WinNT://" + Environment.UserDomainName + "/" + Environment.UserName))
                 {
-                    return adEntry.Properties["fullname"].Value.ToString();
+                    if (info == ADInfo.FullName)
+                    {
+                        return adEntry.Properties["fullname"].Value.ToString();
+                    }
+                    else if (info == ADInfo.SID)
+                    {
+                        byte[] sid = (byte[])adEntry.Properties["objectSid"].Value;
+                        SecurityIdentifier adUserSecurityID = new SecurityIdentifier(sid, 0);
+                        return adUserSecurityID.ToString();
+                    }
+                    else if (info == ADInfo.Email)
+                    {
+                        return adEntry.Properties["mail"][0].ToString();
+                    }
+                    else
+                    {
+                        return null;
+                    }
                 }
-                else if (info == ADInfo.SID)
+            }
+            catch
+            {
+                return null;
+            }
+        }
+        /// <summary>
+        /// The password of the automatic login: a random secret made once for this Windows user
+        /// and kept in the user's profile, encrypted for that user alone. Null when it can't be
+        /// read or made.
+        /// </summary>
+        private static string GetAutoLoginSecret()
+        {
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JalriRel", "autologin.key");
+            try
+            {
+                if (!File.Exists(file))
                 {
-                    byte[] sid = (byte[])adEntry.Properties["objectSid"].Value;
-                    SecurityIdentifier adUserSecurityID = new SecurityIdentifier(sid, 0);
-                    return adUserSecurityID.ToString();
+                    byte[] secret = new byte[32];
+                    using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) rng.GetBytes(secret);
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    File.WriteAllBytes(file, ProtectedData.Protect(secret, null, DataProtectionScope.CurrentUser));
                 }
-                else if (info == ADInfo.Email)
-                {
-                    return adEntry.Properties["mail"][0].ToString();
-                }
-                else
-                {
-                    return null;
-                }
+                return BitConverter.ToString(ProtectedData.Unprotect(File.ReadAllBytes(file), null, DataProtectionScope.CurrentUser)).Replace("-", string.Empty);
             }
             catch
             {
@@ -246,8 +273,8 @@ namespace Client
             {
                 if (URI.ToUpper() == "USER")
                 {
-                    mediaElement1.Source = new Uri(Environment.CurrentDirectory + "\\background.wmv", UriKind.Relative);
-                    if (File.Exists(mediaElement1.Source.ToString()))
+                    mediaElement1.Source = new Uri(Environment.CurrentDirectory + "\\background.wmv", UriKind.Absolute);
+                    if (File.Exists(mediaElement1.Source.LocalPath))
                     {
                         mediaElement1.Visibility = Visibility.Visible;
                         VideoBackground = true;
@@ -256,7 +283,7 @@ namespace Client
                     }
                     else if (File.Exists(Environment.CurrentDirectory + "\\background.jpg"))
                     {
-                        grid.Background = new ImageBrush(new BitmapImage(new Uri(Environment.CurrentDirectory + "\\background.jpg", UriKind.Relative)));
+                        grid.Background = new ImageBrush(new BitmapImage(new Uri(Environment.CurrentDirectory + "\\background.jpg", UriKind.Absolute)));
                         mediaElement1.Visibility = Visibility.Hidden;
                         DropShaddows = true;
                         VideoBackground = false;
@@ -264,7 +291,7 @@ namespace Client
                     }
                     else if (File.Exists(Environment.CurrentDirectory + "\\background.png"))
                     {
-                        grid.Background = new ImageBrush(new BitmapImage(new Uri(Environment.CurrentDirectory + "\\background.png", UriKind.Relative)));
+                        grid.Background = new ImageBrush(new BitmapImage(new Uri(Environment.CurrentDirectory + "\\background.png", UriKind.Absolute)));
                         mediaElement1.Visibility = Visibility.Hidden;
                         DropShaddows = true;
                         VideoBackground = false;
@@ -284,7 +311,7 @@ namespace Client
                         | URI.ToUpper().EndsWith(".AVI") | URI.ToUpper().EndsWith(".MPG") | URI.ToUpper().EndsWith(".MPEG"))
                 {
 
-                    mediaElement1.Source = new Uri(URI, UriKind.Relative);
+                    mediaElement1.Source = new Uri(URI, UriKind.RelativeOrAbsolute);
                     mediaElement1.Visibility = Visibility.Visible;
                     VideoBackground = true;
                     DropShaddows = true;
@@ -346,31 +373,32 @@ namespace Client
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().EndsWith(".png"))
+                else if (URL.ToString().ToLower().EndsWith(".png"))
                 {
                     var Image = new PngBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().EndsWith(".bmp"))
+                else if (URL.ToString().ToLower().EndsWith(".bmp"))
                 {
                     var Image = new BmpBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().EndsWith(".gif"))
+                else if (URL.ToString().ToLower().EndsWith(".gif"))
                 {
                     var Image = new GifBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().EndsWith(".tif"))
+                else if (URL.ToString().ToLower().EndsWith(".tif"))
                 {
                     var Image = new TiffBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action<ImageSource>(SetImage), source);
+                // Any other kind of picture leaves no source to show.
+                if (source != null) this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action<ImageSource>(SetImage), source);
 
             }
             catch { }

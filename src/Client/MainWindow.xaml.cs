@@ -2,6 +2,7 @@ namespace Client
 {
     using System.Net.Sockets;
     using System.Windows;
+    using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Forms;
     using System.Windows.Controls;
@@ -18,6 +19,7 @@ namespace Client
         public CL client;
         public MainWindow()
         {
+            InitializeComponent();
         }
 
         /// <summary>
@@ -56,8 +58,9 @@ namespace Client
         public void AddMessage(string From, string Message, bool Private, bool ServerMsg)
         {
             // The sender name goes into DispalyName and the server-message flag passes through
-            // unchanged. The entry is built here and no reference to it is kept.
-            new msg{Message = Message, DispalyName = From, ServerMsg = ServerMsg}.Build();
+            // unchanged; a private message gets the green of the chat's private messages. The
+            // entry is built here and no reference to it is kept.
+            new msg{Message = Message, DispalyName = From, ServerMsg = ServerMsg, BackColour = Private ? Color.FromArgb(30, 0, 255, 40) : default(Color)}.Build();
         }
     }
 }

@@ -22,6 +22,8 @@ namespace Client
         public CL client;
 
         UserItem EditingUser;
+        // The Yes handler of the warning on show, replaced by the next warning.
+        RoutedEventHandler YesClick;
         ComboBoxItem cbiSelectedLanguage;
         int PreviousView;
 
@@ -107,8 +109,8 @@ namespace Client
                     SelectedUsers.Add(i.Username);
                 }
                 listView1.Items.Clear();
-                Thread thread = new Thread(GenerateUsersList);
-                thread.Start(Users);
+                // Built before the next list can clear it, so two lists in a row don't mix.
+                GenerateUsersList(Users);
             }
         }
 
@@ -118,9 +120,8 @@ namespace Client
             // the username used to restore selection, fields 3, 4, 5 and 8 are parsed as bool, and
             // field 7 is parsed as a CL.UserStatus name.
             string[] SenderSplit = ((string)sender).Split('░');
-            // This runs on a worker thread, so list controls are touched only inside
-            // Dispatcher.Invoke. Invoke blocks the worker until the whole list is built on the UI
-            // thread.
+            // List controls are touched only inside Dispatcher.Invoke, which runs the whole build on
+            // the UI thread before it returns.
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
                 delegate ()
                 {
@@ -291,15 +292,15 @@ namespace Client
             lblWarningMsgs.Content = Message;
             lblWarningMsgTitle.Content = Title;
 
-            EventHandler YesClick = null;
+            btnYes.Click -= YesClick;
             // The confirmed task runs first, and then the overlay is hidden and the controls are
             // re-enabled.
-            YesClick = delegate (object sender, EventArgs e)
+            YesClick = delegate (object sender, RoutedEventArgs e)
             {
                 OKtask();
                 HideWarning();
             };
-            btnYes.Click += new RoutedEventHandler(YesClick.Invoke);
+            btnYes.Click += YesClick;
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
@@ -874,10 +875,10 @@ namespace Client
 
         private void txtUsername_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Only letters and digits are accepted. Space is blocked separately in PreviewKeyDown
-            // because a TextBox does not raise PreviewTextInput for it.
-            char c = char.Parse(e.Text);
-            e.Handled = !char.IsLetterOrDigit(c);
+            // Only letters and digits are accepted, also when one input brings several characters.
+            // Space is blocked separately in PreviewKeyDown because a TextBox does not raise
+            // PreviewTextInput for it.
+            e.Handled = !e.Text.All(char.IsLetterOrDigit);
         }
 
         private void txtUsername_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -80,9 +80,8 @@ namespace JalriRel
         }
         void UpdatePosition()
         {
-            // Assumes griddy's parent is an AdornerLayer; any other parent type throws on this
-            // cast rather than yielding null.
-            AdornerLayer adornerLayer = (AdornerLayer)chat.griddy.Parent;
+            // The layer that Participant.RemoveAdorner looks in, wherever griddy sits.
+            AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(chat.griddy);
             if (adornerLayer != null)
             {
                 adornerLayer.Update(this.AdornedElement);

@@ -247,10 +247,11 @@ namespace JalriRel
             if (strAvailableLanguages.Length > 1) strAvailableLanguages = strAvailableLanguages.Remove(0, 1);
 
             // A bool? ToString gives "True" or "False", which bool.Parse in Refresh accepts. The
-            // free-text fields are sent as typed, so a '█' or '░' inside them would shift or split
-            // the fields.
+            // line breaks of the welcome text and the EULA go out as '▓', as Refresh reads them;
+            // the other free-text fields are sent as typed, so a '█' or '░' inside them would shift
+            // or split the fields.
             string ret = "♣UpdateServerSettings♣" + this.txtServerName.Text + "█" +
-                this.txtPort.Text + "█" + this.txtWelcomeMsg.Text + "█" + this.txtEULA.Text + "█" +
+                this.txtPort.Text + "█" + this.txtWelcomeMsg.Text.Replace("\r\n", "▓") + "█" + this.txtEULA.Text.Replace("\r\n", "▓") + "█" +
                 this.txtBackground.Text + "█" + this.txtTranslatorAccountKey.Text + "█" + (!this.chkProfanities.IsChecked).ToString() + "█" + 
                 this.chkRegistration.IsChecked.ToString() + "█" + strIP + "█" + this.txtEmailServer.Text + "█" + this.txtEmailPort.Text + "█" +
                 this.txtEmailFrom.Text + "█" + this.txtEmailSupport.Text + "█" + this.chkEmailSSL.IsChecked.ToString() + "█" + strProfanities +
@@ -483,12 +484,12 @@ namespace JalriRel
         }
 
         /// <summary>
-        /// This lets only digit characters into the numeric boxes. Pasted text does not raise this
-        /// event.
+        /// This lets only digit characters into the numeric boxes, also when one input brings
+        /// several. Pasted text does not raise this event.
         /// </summary>
         private void PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (!Char.IsDigit(char.Parse(e.Text)))
+            if (!e.Text.All(Char.IsDigit))
             {
                 e.Handled = true;
             }
@@ -496,21 +497,23 @@ namespace JalriRel
 
         /// <summary>
         /// Caps the value when focus leaves the box: a port stops at 65535, the highest TCP port,
-        /// and the max connections box at 30. Non-numeric and empty text are left as they are.
+        /// and the max connections box at 30; so do digits too many for an int. Non-numeric and
+        /// empty text are left as they are.
         /// </summary>
         private void LostFocus(object sender, RoutedEventArgs e)
         {
             int value;
+            string text = ((TextBox)sender).Text;
             if (((TextBox)sender).Name == "txtMaxConnections")
             {
-                if (int.TryParse(((TextBox)sender).Text, out value) && value > 30)
+                if (int.TryParse(text, out value) ? value > 30 : text.Length > 0 && text.All(Char.IsDigit))
                 {
                     ((TextBox)sender).Text = "30";
                 }
             }
             else
             {
-                if (int.TryParse(((TextBox)sender).Text, out value) && value > 65535)
+                if (int.TryParse(text, out value) ? value > 65535 : text.Length > 0 && text.All(Char.IsDigit))
                 {
                     ((TextBox)sender).Text = "65535";
                 }

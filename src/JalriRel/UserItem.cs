@@ -150,11 +150,16 @@ namespace JalriRel
             set
             {
                 _Mute = value;
-                // Only a true value repaints; a false value leaves the current look in place.
+                // A true value paints the muted look; a false value puts back the admin or default
+                // look.
                 if (value)
                 {
                     rectangle1.Stroke = new SolidColorBrush(Color.FromArgb(255, 150, 0, 0));
                     rectangle1.Fill = new SolidColorBrush(Color.FromArgb(98, 98, 0, 0));
+                }
+                else
+                {
+                    Admin = _Admin;
                 }
             }
         }
@@ -305,7 +310,7 @@ namespace JalriRel
             EmailAddress = _EmailAddress;
             IPAddress = _IPAddress;
             // Admin runs before Mute so that a muted user's red styling overrides the admin or
-            // default styling; Mute only paints when true and never restores the other look.
+            // default styling.
             Admin = _Admin;
             Mute = _Mute;
             Enabled = _Enabled;

@@ -402,7 +402,7 @@ namespace JalriRel
                     {
                         FDT.TextAlignment = TextAlignment.Right;
                     }
-                    else if (ToolBox.GetMenuItemFromLangCode(ToolBox.GetParticipantFromUsername(Username).Language).Tag.ToString() == "RTL")
+                    else if (ToolBox.GetParticipantFromUsername(Username) != null && ToolBox.GetMenuItemFromLangCode(ToolBox.GetParticipantFromUsername(Username).Language).Tag.ToString() == "RTL")
                     {
                         FDT.TextAlignment = TextAlignment.Right;
                     }
@@ -660,8 +660,8 @@ namespace JalriRel
             catch { }
             if (TranslatedMessage != null)
             {
-                // FDT is not cleared here, so each refresh adds the translation paragraph once
-                // more.
+                // FDT is cleared first, so a refresh shows the translation once.
+                FDT.Blocks.Clear();
                 FDT.Blocks.Add(GenerateParagraph(TranslatedMessage));
             }
             Build();
@@ -718,7 +718,9 @@ namespace JalriRel
                 {
                     // Handles Special Conditions.
 
-                    if ((word.ToLower().StartsWith("http://") & word.Length > 7) | (word.ToLower().StartsWith("https://") & word.Length > 8) | (word.ToLower().StartsWith("ftp://") & word.Length > 6) | (word.ToLower().StartsWith("mms://") & word.Length > 6))
+                    // A word that only starts like an address, but is none, stays plain text.
+                    if (((word.ToLower().StartsWith("http://") & word.Length > 7) | (word.ToLower().StartsWith("https://") & word.Length > 8) | (word.ToLower().StartsWith("ftp://") & word.Length > 6) | (word.ToLower().StartsWith("mms://") & word.Length > 6))
+                        && Uri.TryCreate(word, UriKind.Absolute, out Uri address))
                     {
                         Hyperlink link = new Hyperlink();
                         link.IsEnabled = true;
@@ -742,9 +744,7 @@ namespace JalriRel
                         {
                             link.Inlines.Add(word + " ");
                         }
-                        // The Uri constructor throws for a malformed address that passes the
-                        // prefix test, and the whole paragraph fails.
-                        link.NavigateUri = new Uri(word);
+                        link.NavigateUri = address;
                         link.Click += (o, e) => { LinkClick(link, word); };
 
                         linksFoundInLine.Add(word);
@@ -1220,7 +1220,8 @@ namespace JalriRel
 
         private void txtMsg_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            txtMsg.Selection.Text = string.Empty;
+            // Clears the selection and keeps the text.
+            txtMsg.Selection.Select(txtMsg.Selection.End, txtMsg.Selection.End);
         }
 
         private void btnMask_Click(object sender, RoutedEventArgs e)
@@ -1377,6 +1378,9 @@ namespace JalriRel
             btnShowOriginal = null;
 
             // Dispose Control
+            // The width watch of a name that was never laid out, such as a collapsed one, would
+            // otherwise keep this control alive.
+            descriptor.RemoveValueChanged(lblName, ActualWidth_ValueChanged);
             GotFocus -= new RoutedEventHandler(MsgControl_GotFocus);
             LostFocus -= new RoutedEventHandler(MsgControl_LostFocus);
 

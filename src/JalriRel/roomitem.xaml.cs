@@ -203,9 +203,11 @@ namespace JalriRel
         }
         private void roomItem_Drop(object sender, DragEventArgs e)
         {
+            // No DragLeave follows a drop, so the drag highlight is cleared here.
+            roomItem_DragLeave(sender, e);
+            // Only a participant can be dropped; a file or text is ignored.
+            if (!e.Data.GetDataPresent(typeof(Participant))) return;
             bool is_in_room = false;
-            // The dragged data is cast to Participant; a drag carrying anything else throws here,
-            // outside the try below.
             if (UserNames != null)
                 is_in_room = UserNames.Contains(((Participant)e.Data.GetData(typeof(Participant))).Username);
             bool is_invited = false;
@@ -266,6 +268,12 @@ namespace JalriRel
         /// </summary>
         private void roomItem_DragOver(object sender, DragEventArgs e)
         {
+            // A file or text is no participant: red, as for a refused drop.
+            if (!e.Data.GetDataPresent(typeof(Participant)))
+            {
+                Rectangle.Fill = new SolidColorBrush(Color.FromArgb(50, 214, 20, 20));
+                return;
+            }
             bool is_in_room = false;
             if(UserNames != null)
                 is_in_room = UserNames.Contains(((Participant)e.Data.GetData(typeof(Participant))).Username);

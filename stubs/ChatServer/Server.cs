@@ -218,7 +218,8 @@ public class Server
         else if (Find(f[1]) != null) s.Reply("♣Register♣♣RegisterFail♣The username already exists");
         else
         {
-            users[f[1]] = new User { DisplayName = f[0], Username = f[1], PasswordHash = ToolBox.EncryptPassword(f[2]), Email = f[3] };
+            // name░username░EncryptPassword(password)░email
+            users[f[1]] = new User { DisplayName = f[0], Username = f[1], PasswordHash = f[2], Email = f[3] };
             s.Reply("♣Register♣Registration complete");
         }
     }
