@@ -268,20 +268,16 @@ namespace JalriRel
         /// </summary>
         private void roomItem_DragOver(object sender, DragEventArgs e)
         {
-            // A file or text is no participant: red, as for a refused drop.
-            if (!e.Data.GetDataPresent(typeof(Participant)))
-            {
-                Rectangle.Fill = new SolidColorBrush(Color.FromArgb(50, 214, 20, 20));
-                return;
-            }
+            // A file or text is no participant, and shows red like a refused drop.
+            bool is_participant = e.Data.GetDataPresent(typeof(Participant));
             bool is_in_room = false;
-            if(UserNames != null)
+            if(is_participant && UserNames != null)
                 is_in_room = UserNames.Contains(((Participant)e.Data.GetData(typeof(Participant))).Username);
             bool is_invited = false;
-            if (Invites != null)
+            if (is_participant && Invites != null)
                 is_invited = Invites.Contains(((Participant)e.Data.GetData(typeof(Participant))).Username);
 
-            if (ToolBox.CanDropUser(this.RoomNumber, this.Owner, is_in_room, is_invited))
+            if (is_participant && ToolBox.CanDropUser(this.RoomNumber, this.Owner, is_in_room, is_invited))
             {
                 // Green means the drop will send an invite; red means CanDropUser refused it.
                 Rectangle.Fill = new SolidColorBrush(Color.FromArgb(50, 134, 214, 20));
