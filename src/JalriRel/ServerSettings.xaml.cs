@@ -487,7 +487,7 @@ namespace JalriRel
         /// This lets only digit characters into the numeric boxes, also when one input brings
         /// several. Pasted text does not raise this event.
         /// </summary>
-        private void PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private void txtNumber_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (!e.Text.All(Char.IsDigit))
             {
@@ -500,7 +500,7 @@ namespace JalriRel
         /// and the max connections box at 30; so do digits too many for an int. Non-numeric and
         /// empty text are left as they are.
         /// </summary>
-        private void LostFocus(object sender, RoutedEventArgs e)
+        private void txtNumber_LostFocus(object sender, RoutedEventArgs e)
         {
             int value;
             string text = ((TextBox)sender).Text;
