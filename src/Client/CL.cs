@@ -256,13 +256,13 @@ namespace Client
             return string.Empty;
         }
 
-        public void UpdateUserSettings(object sender)
+        public void UpdateUserSettings(object settings)
         {
-            object[] objects = (object[])sender;
+            object[] objects = (object[])settings;
             string data = (string)objects[0];
-            bool refresh = (bool)objects[1];
+            bool sleep = (bool)objects[1];
 
-            if (refresh == true)
+            if (sleep == true)
             {
                 Thread.Sleep(350);
             }

@@ -66,21 +66,21 @@ namespace Client
                 // manager and the profile combo. serverSettings and userManager must already
                 // exist, so it cannot be set before the constructor finishes.
                 _AvailableLanguages = value;
-                String Tag;
+                String LangCode;
                 foreach (MenuItem MnuItm in btnLanguages.Items)
                 {
                     // The language code is the menu item name without its "btnLanguage" prefix.
                     // This must match the codes in the server's list.
-                    Tag = MnuItm.Name.Replace("btnLanguage", String.Empty);
-                    if (!value.Contains(Tag))
+                    LangCode = MnuItm.Name.Replace("btnLanguage", String.Empty);
+                    if (!value.Contains(LangCode))
                     {
                         MnuItm.Visibility = Visibility.Collapsed;
-                        serverSettings.RemoveLanguage(Tag);
+                        serverSettings.RemoveLanguage(LangCode);
                     }
                     else
                     {
                         MnuItm.Visibility = Visibility.Visible;
-                        serverSettings.AddLanguage(Tag);
+                        serverSettings.AddLanguage(LangCode);
                     }
                 }
                 userManager.RefreshAvailableLangs();
@@ -120,7 +120,7 @@ namespace Client
             tabItem1.MsgStack = MsgStack;
             tabItem1.Scroll = scrollViewer1;
 
-            String Tag;
+            String LangCode;
             ComboBoxItem ComboItm;
             StackPanel stackpnl;
             Label lbl;
@@ -131,7 +131,7 @@ namespace Client
                 {
                     // 11 is the length of "btnLanguage". For example "btnLanguageZHCHT" yields
                     // "ZHCHT", which names the flag image and the combo item.
-                    Tag = MnuItm.Name.Remove(0, 11);
+                    LangCode = MnuItm.Name.Remove(0, 11);
                     ComboItm = new ComboBoxItem();
                     stackpnl = new StackPanel();
                     stackpnl.Margin = new Thickness(2.5, -5, -5, -5);
@@ -150,7 +150,7 @@ namespace Client
                     stackpnl.Orientation = Orientation.Horizontal;
                     ComboItm.Content = stackpnl;
                     ComboItm.Tag = MnuItm.Header;
-                    ComboItm.Name = Tag;
+                    ComboItm.Name = LangCode;
                     cmbPropLanguages.Items.Add(ComboItm);
                 }
             }
@@ -272,19 +272,19 @@ namespace Client
         {
             foreach (Room room in tabControl1.Items)
             {
-                foreach (msg or in room.MsgStack.Children)
+                foreach (msg msgOR in room.MsgStack.Children)
                 {
-                    or.ShowShaddows = ShowShaddows;
+                    msgOR.ShowShaddows = ShowShaddows;
                 }
             }
-            foreach (msg or in MsgStack.Children)
+            foreach (msg msgOR in MsgStack.Children)
             {
-                or.ShowShaddows = ShowShaddows;
+                msgOR.ShowShaddows = ShowShaddows;
             }
 
-            foreach (Participant or in ParticipantStack.Children)
+            foreach (Participant pr in ParticipantStack.Children)
             {
-                or.ShowShaddows = ShowShaddows;
+                pr.ShowShaddows = ShowShaddows;
             }
 
             if (ShowShaddows)
@@ -393,9 +393,9 @@ namespace Client
             MainChatItem.Owner = "No Owner";
             pnlRoomItems.Children.Add(MainChatItem);
 
-            String Tag;
+            String LangCode;
             Image img;
-            ListBoxItem ComboItm;
+            ListBoxItem ListItm;
             StackPanel stackpnl;
             Label lbl;
             Image img2;
@@ -403,14 +403,14 @@ namespace Client
             {
                 if (MnuItm.Name.StartsWith("btnLanguage"))
                 {
-                    Tag = MnuItm.Name.Remove(0, 11);
+                    LangCode = MnuItm.Name.Remove(0, 11);
                     img = new Image();
                     img.Height = 11;
                     img.Width = 16;
-                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + Tag + ".png"));
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + LangCode + ".png"));
                     MnuItm.Icon = img;
 
-                    ComboItm = new ListBoxItem();
+                    ListItm = new ListBoxItem();
                     stackpnl = new StackPanel();
                     stackpnl.Margin = new Thickness(2.5, -5, -5, -5);
                     lbl = new Label();
@@ -423,17 +423,17 @@ namespace Client
                     stackpnl.Children.Add(img2);
                     stackpnl.Children.Add(lbl);
                     stackpnl.Orientation = Orientation.Horizontal;
-                    ComboItm.Content = stackpnl;
-                    ComboItm.Tag = MnuItm.Name.Remove(0, 11);
+                    ListItm.Content = stackpnl;
+                    ListItm.Tag = MnuItm.Name.Remove(0, 11);
                     // AvailableLanguages must be set before the window loads; Contains on a null
                     // array throws.
-                    if (AvailableLanguages.Contains(Tag))
+                    if (AvailableLanguages.Contains(LangCode))
                     {
-                        serverSettings.lstAvailableLang.Items.Add(ComboItm);
+                        serverSettings.lstAvailableLang.Items.Add(ListItm);
                     }
                     else
                     {
-                        serverSettings.lstUnAvailableLang.Items.Add(ComboItm);
+                        serverSettings.lstUnAvailableLang.Items.Add(ListItm);
                     }
                 }
             }
@@ -512,13 +512,13 @@ namespace Client
         /// </summary>
         public void KickRoom(Int32 RoomNumber)
         {         
-            Room ToAdd = GetRoomFromRoomNumber(RoomNumber);
+            Room room = GetRoomFromRoomNumber(RoomNumber);
             // A room whose tab is closed falls back to the main chat, which is not kicked.
-            if (ToAdd.RoomNumber != RoomNumber) return;
+            if (room.RoomNumber != RoomNumber) return;
             // -3 matches no server room number, so later lookups and updates skip this tab while
             // it stays open.
-            ToAdd.RoomNumber = -3;
-            ToAdd.participants.Clear();
+            room.RoomNumber = -3;
+            room.participants.Clear();
             ParticipantStack.Children.Clear();
         }
 
@@ -637,9 +637,9 @@ namespace Client
             // participants, invited, number, public, user names and invites. The last two are
             // lists separated by "█". Parse throws if a numeric or boolean field is malformed.
             string[] AllRooms = data.Split(',');
-            foreach (String Room in AllRooms)
+            foreach (String RoomData in AllRooms)
             {
-                string[] mydata = Room.Split('░');
+                string[] mydata = RoomData.Split('░');
                 RoomItem rm = new RoomItem(this);
                 rm.Roomname = mydata[0];
                 rm.Owner = mydata[1];
@@ -679,11 +679,11 @@ namespace Client
                 }
             }
 
-            foreach (String Username in AllUsers)
+            foreach (String UserData in AllUsers)
             {
                 // Each user entry has six "░" fields: username, display name, admin, mute,
                 // language, status. Status must be a CL.UserStatus name, or Enum.Parse throws.
-                string[] mydata = Username.Split('░');
+                string[] mydata = UserData.Split('░');
                 Participant p = new Participant(this);
                 p.chat = this;
                 p.Username = mydata[0];
@@ -771,18 +771,18 @@ namespace Client
 
         private void btnOpen_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Win32.OpenFileDialog saveFileDialog1 = new Microsoft.Win32.OpenFileDialog();
-            saveFileDialog1.Filter = ".XML | *.XML";
-            saveFileDialog1.Title = "Open conversation";
-            saveFileDialog1.ShowDialog();
-            if (saveFileDialog1.FileName != "")
+            Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog1.Filter = ".XML | *.XML";
+            openFileDialog1.Title = "Open conversation";
+            openFileDialog1.ShowDialog();
+            if (openFileDialog1.FileName != "")
             {    
                 bool AlreadyOpened = false;
                 // A file that is already open is only selected again, so it never gets a second
                 // tab.
                 foreach (Room tabitm in tabControl1.Items)
                 {
-                    if (tabitm.FileName == saveFileDialog1.FileName)
+                    if (tabitm.FileName == openFileDialog1.FileName)
                     {
                         AlreadyOpened = true;
                         tabControl1.SelectedItem = tabitm;
@@ -790,7 +790,7 @@ namespace Client
                 }
                 if (!AlreadyOpened)
                 {
-                    XMLReader.OpenConversation(this, saveFileDialog1.FileName);
+                    XMLReader.OpenConversation(this, openFileDialog1.FileName);
                 }
             } 
         }

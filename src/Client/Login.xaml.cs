@@ -361,11 +361,11 @@ namespace Client
             }
             catch { }
         }
-        private void loadHTTPIamge(object sender)
+        private void loadHTTPIamge(object URI)
         {
             try
             {
-                string URL = (string)sender;
+                string URL = (string)URI;
                 ImageSource source = null;
                 if (URL.ToString().ToLower().EndsWith(".jpg") | URL.ToString().ToLower().EndsWith(".jpeg"))
                 {

@@ -114,18 +114,18 @@ namespace Client
             }
         }
 
-        public void GenerateUsersList(object sender)
+        public void GenerateUsersList(string Users)
         {
             // Each record is split by '░' and its fields by '█'. Ten fields are read: field 1 is
             // the username used to restore selection, fields 3, 4, 5 and 8 are parsed as bool, and
             // field 7 is parsed as a CL.UserStatus name.
-            string[] SenderSplit = ((string)sender).Split('░');
+            string[] UsersSplit = Users.Split('░');
             // List controls are touched only inside Dispatcher.Invoke, which runs the whole build on
             // the UI thread before it returns.
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
                 delegate ()
                 {
-                    foreach (string i in SenderSplit)
+                    foreach (string i in UsersSplit)
                     {
                         // A record that cannot be split into enough fields, or whose bool or
                         // status text does not parse, is skipped and the rest still load. An empty

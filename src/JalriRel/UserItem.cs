@@ -14,7 +14,7 @@ namespace JalriRel
     {
         private CL Client;
         private Chat chat;
-        private ControlTemplate T;
+        private ControlTemplate template;
         private Label lblUsername;
         private Label lblDisplayName;
         private Label lblEmail;
@@ -181,11 +181,11 @@ namespace JalriRel
                 catch { }
                 // The tooltip shows the header of the menu item named "btnLanguage" plus the code;
                 // with no match the tooltip stays unset.
-                foreach (MenuItem M in chat.btnLanguages.Items)
+                foreach (MenuItem item in chat.btnLanguages.Items)
                 {
-                    if (M.Name == "btnLanguage" + value)
+                    if (item.Name == "btnLanguage" + value)
                     {
-                        imgLanguage.ToolTip = M.Header;
+                        imgLanguage.ToolTip = item.Header;
                     }
                 }
             }
@@ -236,11 +236,11 @@ namespace JalriRel
 
         public UserItem(UserManager mngr, string displayName, string username, string Email, bool mute, bool enabled, bool admin, string languageCode, CL.UserStatus status, bool Loggedin, string iPaddress, bool selected = false)
         {
-            // The template comes from the manager's resources and is kept in T because
-            // OnApplyTemplate looks up the named parts through it; the manager must define a
-            // "UserItem" resource or the cast yields a null template.
-            T = (ControlTemplate)mngr.Resources["UserItem"];
-            this.Template = T;
+            // The template comes from the manager's resources and is kept in the template field
+            // because OnApplyTemplate looks up the named parts through it; the manager must define
+            // a "UserItem" resource or the cast yields a null template.
+            template = (ControlTemplate)mngr.Resources["UserItem"];
+            this.Template = template;
             this.Focusable = true;
             userView = mngr.listView1;
             this.Client = mngr.client;
@@ -295,16 +295,16 @@ namespace JalriRel
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            chkSelector = (CheckBox)T.FindName("Selector", this);
-            lblUsername = (Label)T.FindName("lblUsername", this);
-            lblEmail = (Label)T.FindName("lblEmail", this);
-            lblIP = (Label)T.FindName("lblIP", this);
-            lblEnabled = (Label)T.FindName("lblEnabled", this);
-            lblDisplayName = (Label)T.FindName("lblDisplayName", this);
-            rectangle1 = (Rectangle)T.FindName("rectangle1", this);
-            imgLanguage = (Image)T.FindName("imgLanguage", this);
-            StatusIcon = (Ellipse)T.FindName("StatusIcon", this);
-            grid = (Grid)T.FindName("grid", this);
+            chkSelector = (CheckBox)template.FindName("Selector", this);
+            lblUsername = (Label)template.FindName("lblUsername", this);
+            lblEmail = (Label)template.FindName("lblEmail", this);
+            lblIP = (Label)template.FindName("lblIP", this);
+            lblEnabled = (Label)template.FindName("lblEnabled", this);
+            lblDisplayName = (Label)template.FindName("lblDisplayName", this);
+            rectangle1 = (Rectangle)template.FindName("rectangle1", this);
+            imgLanguage = (Image)template.FindName("imgLanguage", this);
+            StatusIcon = (Ellipse)template.FindName("StatusIcon", this);
+            grid = (Grid)template.FindName("grid", this);
             DispalyName = _DispalyName;
             Username = _Username;
             EmailAddress = _EmailAddress;
