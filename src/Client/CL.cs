@@ -168,7 +168,6 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
                 sw.WriteLine("¶♣users♣");
@@ -184,7 +183,6 @@ namespace Client
         {
             try
             {
-                StreamReader sr = new StreamReader(TC.GetStream());
                 StreamWriter sw = new StreamWriter(TC.GetStream());
 
                 sw.WriteLine("¶♣ServerSettings♣");

@@ -139,10 +139,7 @@ namespace Client
                     img = new Image();
                     img.Height = 11;
                     img.Width = 16;
-                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + MnuItm.Name.Remove(0, 11) + ".png"));
-                    img.Source = img.Source;
-                    img.Height = 11;
-                    img.Width = 16;
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + LangCode + ".png"));
                     lbl.Content = MnuItm.Header;
                     lbl.Foreground = new SolidColorBrush(Colors.WhiteSmoke);
                     stackpnl.Children.Add(img);
@@ -424,7 +421,7 @@ namespace Client
                     stackpnl.Children.Add(lbl);
                     stackpnl.Orientation = Orientation.Horizontal;
                     ListItm.Content = stackpnl;
-                    ListItm.Tag = MnuItm.Name.Remove(0, 11);
+                    ListItm.Tag = LangCode;
                     // AvailableLanguages must be set before the window loads; Contains on a null
                     // array throws.
                     if (AvailableLanguages.Contains(LangCode))
@@ -565,39 +562,34 @@ namespace Client
         public void LeaveRoom(Int32 RoomNumber = -1)
         {
             List<Room> ToRemove = new List<Room>();
-            Room ToAdd;
             if (RoomNumber == -1)
             {
                 // Rooms are collected first and removed afterwards, because removing from
                 // tabControl1.Items while enumerating it throws.
                 foreach (Room tabitm in tabControl1.Items)
                 {
-                    ToAdd = tabitm as Room;
-                    if (ToAdd.RoomNumber != 0)
+                    if (tabitm.RoomNumber != 0)
                     {
-                        ToRemove.Add(ToAdd);
+                        ToRemove.Add(tabitm);
                     } 
                 }
                 foreach (Room room in ToRemove)
                 {
-                    ToAdd = room as Room;
-                    tabControl1.Items.RemoveAt(tabControl1.Items.IndexOf(ToAdd));                    
+                    tabControl1.Items.RemoveAt(tabControl1.Items.IndexOf(room));                    
                 }
             }
             else
             {
                 foreach (Room tabitm in tabControl1.Items)
                 {
-                    ToAdd = tabitm as Room;
-                    if (ToAdd.RoomNumber == RoomNumber)
+                    if (tabitm.RoomNumber == RoomNumber)
                     {
-                        ToRemove.Add(ToAdd);
+                        ToRemove.Add(tabitm);
                     }
                 }
                 foreach (Room room in ToRemove)
                 {
-                    ToAdd = room as Room;
-                    tabControl1.Items.RemoveAt(tabControl1.Items.IndexOf(ToAdd));
+                    tabControl1.Items.RemoveAt(tabControl1.Items.IndexOf(room));
                 }
             }
             ToRemove.Clear();
@@ -620,7 +612,7 @@ namespace Client
             {
                 if (tabitm.RoomNumber == RoomNumber)
                 {
-                    return tabitm as Room;
+                    return tabitm;
                 }
             }
             // When no tab has the number, the main chat tab is returned, so callers never get
@@ -809,16 +801,13 @@ namespace Client
 
         public msg FindMessage(Int32 MsgID)
         {
-            msg OR;
-
             foreach (msg msgOR in MsgStack.Children)
             {
-                OR = msgOR as msg;
                 // Message IDs are searched in the main chat first, then in each tab. The first
                 // match wins.
-                if (OR.MessageID == MsgID)
+                if (msgOR.MessageID == MsgID)
                 {
-                    return OR;
+                    return msgOR;
                 }
             }
 
@@ -826,10 +815,9 @@ namespace Client
             {
                 foreach (msg msgOR in tabitm.MsgStack.Children)
                 {
-                    OR = msgOR as msg;
-                    if (OR.MessageID == MsgID)
+                    if (msgOR.MessageID == MsgID)
                     {
-                        return OR;
+                        return msgOR;
                     }
                 }
             }
@@ -1284,23 +1272,20 @@ namespace Client
         private void btnLeaveAllRooms_Click(object sender, RoutedEventArgs e)
         {
             List<Room> ToRemove = new List<Room>();
-            Room ToAdd;
             foreach (Room tabitm in tabControl1.Items)
             {
-                ToAdd = tabitm as Room;
                 // The main chat and conversations opened from file are not server rooms, so no
                 // /LEAVE is sent for them.
-                if (ToAdd.RoomNumber != 0 && !ToAdd.OpenedFromFile)
+                if (tabitm.RoomNumber != 0 && !tabitm.OpenedFromFile)
                 {
-                    Client.SendCmd("/LEAVE░" + Client.Username + "░" + ToAdd.RoomNumber);
-                    ToAdd.Dispose();
-                    ToRemove.Add(ToAdd);
+                    Client.SendCmd("/LEAVE░" + Client.Username + "░" + tabitm.RoomNumber);
+                    tabitm.Dispose();
+                    ToRemove.Add(tabitm);
                 }
             }
             foreach (Room room in ToRemove)
             {
-                ToAdd = room as Room;
-                tabControl1.Items.Remove(ToAdd);
+                tabControl1.Items.Remove(room);
             }
             GC.Collect();
         }
@@ -1851,7 +1836,7 @@ namespace Client
         private void txtPropUsername_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Space is blocked here because the text-input filter below does not see it.
-            e.Handled = e.Key == Key.Space ? true : false;
+            e.Handled = e.Key == Key.Space;
         }
 
         private void txtPropUsername_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -2056,7 +2041,7 @@ namespace Client
 
         private void btnAdminMsg_Click(object sender, RoutedEventArgs e)
         {
-            if (txtMsg.Text.ToString().ToUpper().StartsWith("/ADMINMSG"))
+            if (txtMsg.Text.ToUpper().StartsWith("/ADMINMSG"))
             {
                 // 9 is the length of "/ADMINMSG". The following space is kept.
                 txtMsg.Text = txtMsg.Text.Remove(0, 9);

@@ -71,7 +71,6 @@ namespace Client
                 this.Icon = BitmapFrame.Create(iconUri);
                 this.grid.Margin = new Thickness(0);
             }
-            int len = Environment.CommandLine.Length;
             //Check for protocol registry
             ToolBox.RegisterUrlProtocol();
             //Check for help message
@@ -84,7 +83,7 @@ namespace Client
                     string[] SplitServers = args[1].Split(':');
                     try
                     {
-                        client.IPAddress = SplitServers[0].ToString();
+                        client.IPAddress = SplitServers[0];
                         client.Port = int.Parse(SplitServers[1]);
                     }
                     catch { }
@@ -184,7 +183,7 @@ namespace Client
                 if (AutoLogin & LogonCount == 0)
                 {
                     ShowMessage("Please Wait..", false);
-                    string username = Environment.UserName.ToString();
+                    string username = Environment.UserName;
                     string fullname = GetADInfo(ADInfo.FullName);
                     string email = GetADInfo(ADInfo.Email);
                     string secret = GetAutoLoginSecret();
@@ -367,31 +366,31 @@ namespace Client
             {
                 string URL = (string)URI;
                 ImageSource source = null;
-                if (URL.ToString().ToLower().EndsWith(".jpg") | URL.ToString().ToLower().EndsWith(".jpeg"))
+                if (URL.ToLower().EndsWith(".jpg") | URL.ToLower().EndsWith(".jpeg"))
                 {
                     var Image = new JpegBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().ToLower().EndsWith(".png"))
+                else if (URL.ToLower().EndsWith(".png"))
                 {
                     var Image = new PngBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().ToLower().EndsWith(".bmp"))
+                else if (URL.ToLower().EndsWith(".bmp"))
                 {
                     var Image = new BmpBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().ToLower().EndsWith(".gif"))
+                else if (URL.ToLower().EndsWith(".gif"))
                 {
                     var Image = new GifBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();
                     source = Image.Frames[0];
                 }
-                else if (URL.ToString().ToLower().EndsWith(".tif"))
+                else if (URL.ToLower().EndsWith(".tif"))
                 {
                     var Image = new TiffBitmapDecoder(new Uri(URL), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     Image.Frames[0].Freeze();

@@ -298,12 +298,12 @@ namespace Client
                 ShowMessage("Please enter a password.");
                 txtPassword.Focus();
             }
-            else if (txtPassword.Password.ToString() != txtPassword2.Password.ToString())
+            else if (txtPassword.Password != txtPassword2.Password)
             {
                 ShowMessage("Passwords do not match.");
                 txtPassword2.Focus();
             }
-            else if (txtPassword.Password.ToString().Length < 3)
+            else if (txtPassword.Password.Length < 3)
             {
                 ShowMessage("Password is too short.");
                 txtPassword.Focus();

@@ -53,10 +53,7 @@ namespace Client
                     Image img = new Image();
                     img.Height = 11;
                     img.Width = 16;
-                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + item.Name.Remove(0, 11) + ".png"));
-                    img.Source = img.Source;
-                    img.Height = 11;
-                    img.Width = 16;
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/JalriRel;component/Images/Flags/" + langCode + ".png"));
 
                     lbl.Content = item.Header;
                     lbl.Foreground = new SolidColorBrush(Colors.WhiteSmoke);
@@ -266,7 +263,7 @@ namespace Client
 
             DoubleAnimation da = new DoubleAnimation();
             da.AccelerationRatio = 0.5;
-            da.DecelerationRatio = 0.5; ;
+            da.DecelerationRatio = 0.5;
             da.From = 1; da.To = 0;
             da.Duration = new Duration(TimeSpan.FromMilliseconds(200));
             WarningMsg.BeginAnimation(UIElement.OpacityProperty, da);
@@ -284,7 +281,7 @@ namespace Client
 
             DoubleAnimation da = new DoubleAnimation();
             da.AccelerationRatio = 0.5;
-            da.DecelerationRatio = 0.5; ;
+            da.DecelerationRatio = 0.5;
             da.From = 0; da.To = 1;
             da.Duration = new Duration(TimeSpan.FromMilliseconds(200));
             WarningMsg.BeginAnimation(UIElement.OpacityProperty, da);
@@ -634,8 +631,6 @@ namespace Client
 
             lblErrorPassword.Visibility = Visibility.Hidden;
 
-            PreviousView = cmbViewMode.SelectedIndex;
-
             ResetPassword.Visibility = Visibility.Visible;
             SetMask(true);
             listView1.IsEnabled = false;
@@ -644,7 +639,7 @@ namespace Client
 
             DoubleAnimation da = new DoubleAnimation();
             da.AccelerationRatio = 0.5;
-            da.DecelerationRatio = 0.5; ;
+            da.DecelerationRatio = 0.5;
             da.From = 0; da.To = 1;
             da.Duration = new Duration(TimeSpan.FromMilliseconds(200));
             ResetPassword.BeginAnimation(UIElement.OpacityProperty, da);
@@ -738,13 +733,11 @@ namespace Client
         /// </summary>
         public void RefreshView()
         {
-            UserItem userItem;
             // All
             if (cmbViewMode.SelectedIndex == 0)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     userItem.Visibility = Visibility.Visible;
                 }
             }
@@ -752,9 +745,8 @@ namespace Client
             // Enabled users
             else if (cmbViewMode.SelectedIndex == 1)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (userItem.Enabled)
                     {
                         userItem.Visibility = Visibility.Visible;
@@ -769,9 +761,8 @@ namespace Client
             // Disabled user
             else if (cmbViewMode.SelectedIndex == 2)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (!userItem.Enabled)
                     {
                         userItem.Visibility = Visibility.Visible;
@@ -786,9 +777,8 @@ namespace Client
             // Online users
             else if (cmbViewMode.SelectedIndex == 3)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (userItem.Online)
                     {
                         userItem.Visibility = Visibility.Visible;
@@ -803,9 +793,8 @@ namespace Client
             // Offline users
             else if (cmbViewMode.SelectedIndex == 4)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (!userItem.Online)
                     {
                         userItem.Visibility = Visibility.Visible;
@@ -820,9 +809,8 @@ namespace Client
             //  Muted users
             else if (cmbViewMode.SelectedIndex == 5)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (userItem.Mute)
                     {
                         userItem.Visibility = Visibility.Visible;
@@ -837,9 +825,8 @@ namespace Client
             // Admin
             else if (cmbViewMode.SelectedIndex == 6)
             {
-                foreach (object item in listView1.Items)
+                foreach (UserItem userItem in listView1.Items)
                 {
-                    userItem = (UserItem)item;
                     if (userItem.Admin)
                     {
                         userItem.Visibility = Visibility.Visible;

@@ -62,9 +62,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstIPs.Items.Remove(item);
                 }
             }
@@ -105,9 +104,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstProfanities.Items.Remove(item);
                 }
             }
@@ -161,8 +159,7 @@ namespace JalriRel
             this.lstIPs.Items.Clear();
             this.lstProfanities.Items.Clear();
 
-            string str = SettingsString;
-            string[] cmdArray = str.Split('█');
+            string[] cmdArray = SettingsString.Split('█');
             this.txtServerName.Text = cmdArray[0];
             this.txtPort.Text = cmdArray[1];
             // In the welcome text and the EULA, '▓' stands for a line break. For example, "Hi▓Bye"
@@ -410,9 +407,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstUnAvailableLang.Items.Remove(item);
                     this.lstAvailableLang.Items.Add(item);
 
@@ -430,9 +426,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstAvailableLang.Items.Remove(item);
                     this.lstUnAvailableLang.Items.Add(item);
                 }
@@ -453,9 +448,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstUnAvailableLang.Items.Remove(item);
                     this.lstAvailableLang.Items.Add(item);
 
@@ -473,9 +467,8 @@ namespace JalriRel
                     itemList.Add(item);
                 }
 
-                foreach (ListBoxItem item2 in itemList)
+                foreach (ListBoxItem item in itemList)
                 {
-                    ListBoxItem item = item2;
                     this.lstAvailableLang.Items.Remove(item);
                     this.lstUnAvailableLang.Items.Add(item);
 

@@ -1401,7 +1401,7 @@ namespace JalriRel
 
         #region Image Threadding
 
-        private void loadHTTPIamge(object URI, Hyperlink link)
+        private void loadHTTPIamge(string URI, Hyperlink link)
         {
             bool Downloaded = false;
             Image pic = new Image();
@@ -1417,44 +1417,44 @@ namespace JalriRel
                     // Only the jpg check lower-cases the address; the other formats match their
                     // extension case-sensitively, so "PIC.PNG" is linked but never loaded as a
                     // picture.
-                    if (URI.ToString().ToLower().EndsWith(".jpg") | URI.ToString().ToLower().EndsWith(".jpeg"))
+                    if (URI.ToLower().EndsWith(".jpg") | URI.ToLower().EndsWith(".jpeg"))
                     {
 
-                        JpegBitmapDecoder jp = new JpegBitmapDecoder(new Uri((string)URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                        JpegBitmapDecoder jp = new JpegBitmapDecoder(new Uri(URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                         // Freeze makes the frame immutable and usable from the UI thread; an
                         // unfrozen frame would throw when assigned there.
                         jp.Frames[0].Freeze();
                         source = jp.Frames[0];
-                        Downloaded = jp.Frames.Count >= 1 ? true : false;
+                        Downloaded = jp.Frames.Count >= 1;
                     }
-                    else if (URI.ToString().EndsWith(".png"))
+                    else if (URI.EndsWith(".png"))
                     {
-                        PngBitmapDecoder jp = new PngBitmapDecoder(new Uri((string)URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                        PngBitmapDecoder jp = new PngBitmapDecoder(new Uri(URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                         jp.Frames[0].Freeze();
                         source = jp.Frames[0];
 
-                        Downloaded = jp.Frames.Count >= 1 ? true : false;
+                        Downloaded = jp.Frames.Count >= 1;
                     }
-                    else if (URI.ToString().EndsWith(".bmp"))
+                    else if (URI.EndsWith(".bmp"))
                     {
-                        BmpBitmapDecoder jp = new BmpBitmapDecoder(new Uri((string)URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                        BmpBitmapDecoder jp = new BmpBitmapDecoder(new Uri(URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                         jp.Frames[0].Freeze();
                         source = jp.Frames[0];
-                        Downloaded = jp.Frames.Count >= 1 ? true : false;
+                        Downloaded = jp.Frames.Count >= 1;
                     }
-                    else if (URI.ToString().EndsWith(".gif"))
+                    else if (URI.EndsWith(".gif"))
                     {
-                        GifBitmapDecoder jp = new GifBitmapDecoder(new Uri((string)URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                        GifBitmapDecoder jp = new GifBitmapDecoder(new Uri(URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                         jp.Frames[0].Freeze();
                         source = jp.Frames[0];
-                        Downloaded = jp.Frames.Count >= 1 ? true : false;
+                        Downloaded = jp.Frames.Count >= 1;
                     }
-                    else if (URI.ToString().EndsWith(".tif"))
+                    else if (URI.EndsWith(".tif"))
                     {
-                        TiffBitmapDecoder jp = new TiffBitmapDecoder(new Uri((string)URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                        TiffBitmapDecoder jp = new TiffBitmapDecoder(new Uri(URI), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                         jp.Frames[0].Freeze();
                         source = jp.Frames[0];
-                        Downloaded = jp.Frames.Count >= 1 ? true : false;
+                        Downloaded = jp.Frames.Count >= 1;
                     }
                 }
                 catch { }
@@ -1480,7 +1480,7 @@ namespace JalriRel
 
                         // The tooltip is set on each mouse entry so it follows the current mask
                         // state; a masked message shows no address.
-                        pic.MouseEnter += (c, e) => { ImageMouseOver(pic, (string)URI); };
+                        pic.MouseEnter += (c, e) => { ImageMouseOver(pic, URI); };
                         // The link's text is replaced by the picture, so the picture itself
                         // becomes the clickable link.
                         link.Inlines.Clear();
