@@ -381,8 +381,7 @@ namespace Client
                 sepvid.Visibility = Visibility.Visible;
             }
 
-            // Index 1 is the "Main Chat" tab.
-            tabControl1.SelectedIndex = 1;
+            tabControl1.SelectedItem = tabItem1;
             MainChatItem.Roomname = "Main Chat";
             MainChatItem.RoomNumber = 0;
             MainChatItem.ParticipantsCount = tabItem1.participants.Count;
@@ -912,7 +911,7 @@ namespace Client
                     mymsg.room = GetRoomFromRoomNumber(0);
                     MsgStack.Children.Add(mymsg);
                     mymsg.Build();                    
-                    (tabControl1.Items[1] as Room).Flash(true);
+                    tabItem1.Flash(true);
                     ScrollRefresh();
                 }
                 else
@@ -1217,9 +1216,9 @@ namespace Client
                 tabControl1.Margin = new Thickness(0, 30, 0, 66);
 
                 // Room settings and leave are offered only for rooms other than the main chat
-                // (index 1), and only to the owner (case-insensitive) or an admin. The '|'
+                // (tabItem1), and only to the owner (case-insensitive) or an admin. The '|'
                 // evaluates both sides.
-                if (tabControl1.SelectedIndex != 1 && (Client.Username.ToUpper() == SelectedRoom.Owner.ToUpper() | Admin))
+                if (SelectedRoom != tabItem1 && (Client.Username.ToUpper() == SelectedRoom.Owner.ToUpper() | Admin))
                 {
                     seproom.Visibility = Visibility.Visible;
                     btnRoomSettings.Visibility = Visibility.Visible;

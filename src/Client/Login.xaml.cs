@@ -481,7 +481,7 @@ namespace Client
                     chat.Client = client;
                     chat.Show();
                     chat.login = this;
-                    chat.tabControl1.SelectedIndex = 1;
+                    chat.tabControl1.SelectedItem = chat.tabItem1;
                     chat.txtMsg.Focus();
                     chat.txtMsg.Clear();
 
