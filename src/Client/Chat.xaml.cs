@@ -881,11 +881,10 @@ namespace Client
                     msg copy;
                     foreach (Room tabitm in tabControl1.Items)
                     {
-                        tempRoom = tabitm as Room;
-                        if (tempRoom.CanReceiveMessages)
+                        if (tabitm.CanReceiveMessages)
                         {
                             copy = new msg();
-                            copy.room = tempRoom;
+                            copy.room = tabitm;
                             copy.chat = this;
                             copy.Message = Message;
                             copy.Username = Username;
@@ -895,9 +894,9 @@ namespace Client
                             copy.ShowName = ShowName;
                             copy.BackColour = BackColour.HasValue ? BackColour.Value : Color.FromArgb(0, 0, 0, 0);
                             copy.ForeColour = ForeColour.HasValue ? ForeColour.Value : Colors.WhiteSmoke; 
-                            tempRoom.MsgStack.Children.Add(copy);
+                            tabitm.MsgStack.Children.Add(copy);
                             copy.Build();
-                            tempRoom.NewMessage = true;
+                            tabitm.NewMessage = true;
                         }
                     }
 
