@@ -38,8 +38,8 @@ namespace JalriRel
             // The icon is only set when the major Windows version is above 5.
             if (Environment.OSVersion.Version.Major > 5) //is windows aero capable
             {
-                Uri Uri = new Uri("pack://application:,,,/Icon.ico");
-                this.Icon = BitmapFrame.Create(Uri);
+                Uri iconUri = new Uri("pack://application:,,,/Icon.ico");
+                this.Icon = BitmapFrame.Create(iconUri);
             }
         }
 
